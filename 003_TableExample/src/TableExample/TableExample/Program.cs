@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Table;
+using SharedStorage;
+
+namespace TableExample
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            CloudStorageAccount cloudStorageAccount =
+                CloudStorageAccount.Parse(
+                    "DefaultEndpointsProtocol=https;AccountName={nameOfStorageService};AccountKey={key};");
+            CloudTableClient tableClient = cloudStorageAccount.CreateCloudTableClient();
+            CloudTable table = tableClient.GetTableReference("firsttable");
+            table.CreateIfNotExists();
+            TableBatchOperation batchOperation=new TableBatchOperation();
+            List<Model> bachInsert = new List<Model>();
+            GetFromDb(ref bachInsert);
+            UploadToTableStorage(bachInsert,batchOperation,table);
+           Console.ReadKey();
+        }
+
+        private static void UploadToTableStorage(List<Model> bachInsert, TableBatchOperation batchOperation,CloudTable table)
+        {
+
+            
+                var allPartition = bachInsert.GroupBy(partition => partition.PartitionKey);
+            foreach (var partion in allPartition)
+            {
+                foreach (var items in partion)
+                {
+                    TableOperation insert = TableOperation.Insert(items);
+                    batchOperation.Add(insert);
+                }
+                table.ExecuteBatch(batchOperation);
+                batchOperation.Clear();
+                Console.WriteLine("Inserted");
+            }
+        }
+
+        private static void GetFromDb(ref List<Model> bachInsert)
+        {
+            using (
+                SqlConnection sqlConnection = new SqlConnection("Server=sqlhost.example;Database=AdventureWorksDW2008R2_TP;Integrated Security = SSPI")
+                )
+            {
+                sqlConnection.Open();
+                SqlCommand cmd =
+                    new SqlCommand(
+                        "SELECT  EmailAddress,FirstName,LastName,BirthDate,OrderQuantity,UnitPrice,SalesAmount FROM DimCustomer JOIN FactInternetSales ON DimCustomer.CustomerKey = FactInternetSales.CustomerKey",
+                        sqlConnection);
+                SqlDataReader reader = cmd.ExecuteReader();
+
+                while (reader.Read())
+                {
+                    Model addModel = new Model();
+                    addModel.PartitionKey = (string)reader[0];
+                    addModel.FirstName = reader[1].ToString();
+                    addModel.LastName = reader[2].ToString();
+                    addModel.BirthDate = reader[3].ToString();
+                    addModel.OrderQuantity = int.Parse(reader[4].ToString());
+                    addModel.SalesAmmount = double.Parse(reader[6].ToString());
+                    addModel.UnitPrice = double.Parse(reader[5].ToString());
+                    bachInsert.Add(addModel);
+
+                }
+            }
+        }
+    }
+}
