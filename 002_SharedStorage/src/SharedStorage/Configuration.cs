@@ -7,9 +7,10 @@ namespace SharedStorage
 {
     public static class StorageConst
     {
-        private static CloudStorageAccount account = CloudStorageAccount.Parse(StorageConnectionString);
+        private static CloudStorageAccount account = CloudStorageAccount.Parse(StorageConnectionStringLocalhost);
 
         public const string StorageConnectionString = "DefaultEndpointsProtocol=https;AccountName=examplestorageaccount;AccountKey=<storage-account-key>;";
+        public const string StorageConnectionStringLocalhost = "UseDevelopmentStorage=true";
         public const string ContainerName = "firststorage";
         public const string TableName = "firsttable";
         public const string QueueName = "firstqueue";
