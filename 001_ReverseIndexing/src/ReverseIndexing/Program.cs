@@ -18,7 +18,7 @@ namespace ReverseIndexing
 
         static void Main(string[] args)
         {
-            ConnectionMultiplexer multiplexer = ConnectionMultiplexer.Connect("redis-cache.example,ssl=true,password=<REDIS_PASSWORD>");
+            ConnectionMultiplexer multiplexer = ConnectionMultiplexer.Connect(StorageConst.RedisConnectionStringLocalhost);
             IDatabase database = multiplexer.GetDatabase();
             
             GetFromFile();
@@ -26,6 +26,9 @@ namespace ReverseIndexing
             var list =
                 from property in listOfModels
                 group property by property.Key[0];
+
+            UploadToRedis(list, database);
+            WaitForTasks();
 
             for (var i = 'A'; i < 'Z'; i++)
                 database.SetAdd("Hashes", i.ToString());
