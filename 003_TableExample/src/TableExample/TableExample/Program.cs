@@ -12,10 +12,7 @@ namespace TableExample
     {
         static void Main(string[] args)
         {
-            CloudStorageAccount cloudStorageAccount =
-                CloudStorageAccount.Parse(
-                    "DefaultEndpointsProtocol=https;AccountName={nameOfStorageService};AccountKey={key};");
-            CloudTableClient tableClient = cloudStorageAccount.CreateCloudTableClient();
+            CloudTableClient tableClient = StorageConst.GetTableClient;
             CloudTable table = tableClient.GetTableReference("firsttable");
             table.CreateIfNotExists();
             TableBatchOperation batchOperation=new TableBatchOperation();
