@@ -21,6 +21,10 @@ namespace TableStorageExample
         {
             #region basic queries
             table.CreateIfNotExists();
+            GetPersons();
+            GroupPersonByCity();
+            UploadToCloudTableBatch();
+            WaitForTasks();
             List<Person> warsaw = GetByCity("Warszawa");
             foreach (Person p in warsaw)
             {
@@ -70,7 +74,7 @@ namespace TableStorageExample
 
         private static void GetPersons()
         {
-            using (var reader = new StreamReader( "C:\\Users\\SampleUser\\Downloads\\names.csv" ))
+            using (var reader = new StreamReader( "names.csv" ))
             {
                 string line;
                 while ((line = reader.ReadLine()) != null)
