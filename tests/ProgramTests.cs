@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Data.Sqlite;
+using Microsoft.WindowsAzure.Storage.Table;
+using SharedStorage;
+using StackExchange.Redis;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ProgramTests
+{
+    private readonly string id = Guid.NewGuid().ToString("N");
+
+    // Runs a program's Main in a new working directory holding the given file, and returns what it printed.
+    private static string RunMain(string program, string fileName, string content, Action<string> prepare = null)
+    {
+        var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(directory);
+        File.WriteAllText(Path.Combine(directory, fileName), content);
+        prepare?.Invoke(directory);
+        var workingDirectory = Environment.CurrentDirectory;
+        var output = Console.Out;
+        var printed = new StringWriter();
+        try
+        {
+            Environment.CurrentDirectory = directory;
+            Console.SetOut(printed);
+            Assembly.Load(program).EntryPoint.Invoke(null, new object[] { new string[0] });
+        }
+        finally
+        {
+            Console.SetOut(output);
+            Environment.CurrentDirectory = workingDirectory;
+        }
+        return printed.ToString();
+    }
+
+    [Fact]
+    public void StorageClientsReachTheLocalAccount()
+    {
+        StorageConst.GetBlobClient.GetContainerReference(StorageConst.ContainerName).CreateIfNotExists();
+        StorageConst.GetQueueClient.GetQueueReference(StorageConst.QueueName).CreateIfNotExists();
+        StorageConst.GetTableClient.GetTableReference(StorageConst.TableName).CreateIfNotExists();
+        Assert.True(StorageConst.GetBlobClient.GetContainerReference(StorageConst.ContainerName).Exists());
+        Assert.True(StorageConst.GetQueueClient.GetQueueReference(StorageConst.QueueName).Exists());
+        Assert.True(StorageConst.GetTableClient.GetTableReference(StorageConst.TableName).Exists());
+    }
+
+    [Fact]
+    public void ReverseIndexingWritesEachPersonIntoTheHashOfTheFirstLetter()
+    {
+        RunMain("ReverseIndexing", "Database.json",
+            "[{\"Key\":\"Ala " + id + "\",\"Value\":\"ala@" + id + "\"},{\"Key\":\"Adam " + id + "\",\"Value\":\"adam@" + id + "\"}," +
+            "{\"Key\":\"Bogdan " + id + "\",\"Value\":\"bogdan@" + id + "\"}]");
+
+        var database = ConnectionMultiplexer.Connect(StorageConst.RedisConnectionStringLocalhost).GetDatabase();
+        Assert.Equal("ala@" + id, database.HashGet("A", "Ala " + id));
+        Assert.Equal("adam@" + id, database.HashGet("A", "Adam " + id));
+        Assert.Equal("bogdan@" + id, database.HashGet("B", "Bogdan " + id));
+        Assert.False(database.HashExists("B", "Ala " + id));
+        var letters = database.SetMembers(StorageConst.RedisSet).Select(letter => (string)letter).ToList();
+        Assert.All(Enumerable.Range('A', 25), letter => Assert.Contains(((char)letter).ToString(), letters));
+    }
+
+    [Fact]
+    public void TableExampleInsertsOneEntityPerSalePartitionedByEmail()
+    {
+        RunMain("TableExample", "sales.sql",
+            "CREATE TABLE DimCustomer (CustomerKey INTEGER, FirstName TEXT, LastName TEXT, BirthDate TEXT, EmailAddress TEXT);" +
+            "CREATE TABLE FactInternetSales (CustomerKey INTEGER, OrderQuantity INTEGER, UnitPrice REAL, SalesAmount REAL);" +
+            $"INSERT INTO DimCustomer VALUES (1, 'Jon', 'Yang', '1966-04-08', 'jon@{id}'), (2, 'Eugene', 'Huang', '1965-05-14', 'eugene@{id}'), (3, 'Ruben', 'Torres', '1965-08-12', 'ruben@{id}');" +
+            "INSERT INTO FactInternetSales VALUES (1, 1, 3399.5, 3399.5), (1, 3, 10.25, 30.75), (2, 2, 34.5, 69);",
+            directory =>
+            {
+                using (var connection = new SqliteConnection("Data Source=" + Path.Combine(directory, "AdventureWorksDW2008R2_TP.db")))
+                {
+                    connection.Open();
+                    new SqliteCommand(File.ReadAllText(Path.Combine(directory, "sales.sql")), connection).ExecuteNonQuery();
+                }
+            });
+
+        var table = StorageConst.GetTableClient.GetTableReference(StorageConst.TableName);
+        Func<string, DynamicTableEntity[]> partition = email => table.ExecuteQuery(new TableQuery<DynamicTableEntity>()
+            .Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, email))).ToArray();
+        var jon = partition("jon@" + id).OrderBy(sale => sale.Properties["OrderQuantity"].Int32Value).ToArray();
+        Assert.Equal(2, jon.Length);
+        Assert.Equal(new[] { 1, 3 }, jon.Select(sale => sale.Properties["OrderQuantity"].Int32Value.Value));
+        Assert.Equal(new[] { 3399.5, 10.25 }, jon.Select(sale => sale.Properties["UnitPrice"].DoubleValue.Value));
+        Assert.Equal(new[] { 3399.5, 30.75 }, jon.Select(sale => sale.Properties["SalesAmmount"].DoubleValue.Value));
+        Assert.All(jon, sale => Assert.Equal("Jon Yang", sale.Properties["FirstName"].StringValue + " " + sale.Properties["LastName"].StringValue));
+        Assert.Equal("1966-04-08", jon[0].Properties["BirthDate"].StringValue);
+        Assert.Single(partition("eugene@" + id));
+        Assert.Empty(partition("ruben@" + id));
+    }
+
+    [Fact]
+    public void TableStorageExamplePrintsThePeopleOfWarsawAndBielskoBiala()
+    {
+        var printed = RunMain("TableStorageEample", "names.csv",
+            $"Jan,Maria,Kowalski{id},Warszawa,00-001,221111111,4111111111111111,80010112345\n" +
+            $"Ewa,,Nowak{id},Warszawa,00-950,222222222,4222222222222,85020223456\n" +
+            $"Piotr,Jan,Zielinski{id},Bielsko-Biała,43-300,333333333,5500000000000004,90030334567\n" +
+            $"Zofia,Anna,Wojcik{id},Kraków,30-001,124444444,340000000000009,75040445678\n");
+
+        Assert.Contains($"Jan Kowalski{id}", printed);
+        Assert.Contains($"Ewa Nowak{id}", printed);
+        Assert.Contains($"Piotr Zielinski{id}", printed);
+        Assert.DoesNotContain($"Wojcik{id}", printed);
+    }
+}
