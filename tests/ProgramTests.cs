@@ -14,13 +14,12 @@ public class ProgramTests
 {
     private readonly string id = Guid.NewGuid().ToString("N");
 
-    // Runs a program's Main in a new working directory holding the given file, and returns what it printed.
-    private static string RunMain(string program, string fileName, string content, Action<string> prepare = null)
+    // Runs a program's Main in a new working directory that prepare fills, and returns what it printed.
+    private static string RunMain(string program, Action<string> prepare)
     {
         var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(directory);
-        File.WriteAllText(Path.Combine(directory, fileName), content);
-        prepare?.Invoke(directory);
+        prepare(directory);
         var workingDirectory = Environment.CurrentDirectory;
         var output = Console.Out;
         var printed = new StringWriter();
@@ -52,9 +51,9 @@ public class ProgramTests
     [Fact]
     public void ReverseIndexingWritesEachPersonIntoTheHashOfTheFirstLetter()
     {
-        RunMain("ReverseIndexing", "Database.json",
+        RunMain("ReverseIndexing", directory => File.WriteAllText(Path.Combine(directory, "Database.json"),
             "[{\"Key\":\"Ala " + id + "\",\"Value\":\"ala@" + id + "\"},{\"Key\":\"Adam " + id + "\",\"Value\":\"adam@" + id + "\"}," +
-            "{\"Key\":\"Bogdan " + id + "\",\"Value\":\"bogdan@" + id + "\"}]");
+            "{\"Key\":\"Bogdan " + id + "\",\"Value\":\"bogdan@" + id + "\"}]"));
 
         var database = ConnectionMultiplexer.Connect(StorageConst.RedisConnectionStringLocalhost).GetDatabase();
         Assert.Equal("ala@" + id, database.HashGet("A", "Ala " + id));
@@ -68,19 +67,19 @@ public class ProgramTests
     [Fact]
     public void TableExampleInsertsOneEntityPerSalePartitionedByEmail()
     {
-        RunMain("TableExample", "sales.sql",
+        var sales =
             "CREATE TABLE DimCustomer (CustomerKey INTEGER, FirstName TEXT, LastName TEXT, BirthDate TEXT, EmailAddress TEXT);" +
             "CREATE TABLE FactInternetSales (CustomerKey INTEGER, OrderQuantity INTEGER, UnitPrice REAL, SalesAmount REAL);" +
             $"INSERT INTO DimCustomer VALUES (1, 'Jon', 'Yang', '1966-04-08', 'jon@{id}'), (2, 'Eugene', 'Huang', '1965-05-14', 'eugene@{id}'), (3, 'Ruben', 'Torres', '1965-08-12', 'ruben@{id}');" +
-            "INSERT INTO FactInternetSales VALUES (1, 1, 3399.5, 3399.5), (1, 3, 10.25, 30.75), (2, 2, 34.5, 69);",
-            directory =>
+            "INSERT INTO FactInternetSales VALUES (1, 1, 3399.5, 3399.5), (1, 3, 10.25, 30.75), (2, 2, 34.5, 69);";
+        RunMain("TableExample", directory =>
+        {
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(directory, "AdventureWorksDW2008R2_TP.db")))
             {
-                using (var connection = new SqliteConnection("Data Source=" + Path.Combine(directory, "AdventureWorksDW2008R2_TP.db")))
-                {
-                    connection.Open();
-                    new SqliteCommand(File.ReadAllText(Path.Combine(directory, "sales.sql")), connection).ExecuteNonQuery();
-                }
-            });
+                connection.Open();
+                new SqliteCommand(sales, connection).ExecuteNonQuery();
+            }
+        });
 
         var table = StorageConst.GetTableClient.GetTableReference(StorageConst.TableName);
         Func<string, DynamicTableEntity[]> partition = email => table.ExecuteQuery(new TableQuery<DynamicTableEntity>()
@@ -99,11 +98,11 @@ public class ProgramTests
     [Fact]
     public void TableStorageExamplePrintsThePeopleOfWarsawAndBielskoBiala()
     {
-        var printed = RunMain("TableStorageEample", "names.csv",
+        var printed = RunMain("TableStorageEample", directory => File.WriteAllText(Path.Combine(directory, "names.csv"),
             $"Jan,Maria,Kowalski{id},Warszawa,00-001,221111111,4111111111111111,80010112345\n" +
             $"Ewa,,Nowak{id},Warszawa,00-950,222222222,4222222222222,85020223456\n" +
             $"Piotr,Jan,Zielinski{id},Bielsko-Biała,43-300,333333333,5500000000000004,90030334567\n" +
-            $"Zofia,Anna,Wojcik{id},Kraków,30-001,124444444,340000000000009,75040445678\n");
+            $"Zofia,Anna,Wojcik{id},Kraków,30-001,124444444,340000000000009,75040445678\n"));
 
         Assert.Contains($"Jan Kowalski{id}", printed);
         Assert.Contains($"Ewa Nowak{id}", printed);
