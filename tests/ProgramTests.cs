@@ -1,7 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Data.Sqlite;
 using Microsoft.WindowsAzure.Storage.Table;
 using SharedStorage;
@@ -14,27 +14,24 @@ public class ProgramTests
 {
     private readonly string id = Guid.NewGuid().ToString("N");
 
-    // Runs a program's Main in a new working directory that prepare fills, and returns what it printed.
+    // Runs a program under Mono in a new working directory that prepare fills, and returns what it printed; throws if it fails.
     private static string RunMain(string program, Action<string> prepare)
     {
         var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(directory);
         prepare(directory);
-        var workingDirectory = Environment.CurrentDirectory;
-        var output = Console.Out;
-        var printed = new StringWriter();
-        try
+        var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program + ".exe"))
         {
-            Environment.CurrentDirectory = directory;
-            Console.SetOut(printed);
-            Assembly.Load(program).EntryPoint.Invoke(null, new object[] { new string[0] });
-        }
-        finally
+            WorkingDirectory = directory, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+        };
+        using (var process = Process.Start(start))
         {
-            Console.SetOut(output);
-            Environment.CurrentDirectory = workingDirectory;
+            process.StandardInput.Close();
+            var printed = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, program + " failed: " + process.StandardError.ReadToEnd());
+            return printed;
         }
-        return printed.ToString();
     }
 
     [Fact]
