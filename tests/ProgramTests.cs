@@ -99,11 +99,21 @@ public class ProgramTests
             $"Jan,Maria,Kowalski{id},Warszawa,00-001,221111111,4111111111111111,80010112345\n" +
             $"Ewa,,Nowak{id},Warszawa,00-950,222222222,4222222222222,85020223456\n" +
             $"Piotr,Jan,Zielinski{id},Bielsko-Biała,43-300,333333333,5500000000000004,90030334567\n" +
-            $"Zofia,Anna,Wojcik{id},Kraków,30-001,124444444,340000000000009,75040445678\n"));
+            $"Zofia,Anna,Wojcik{id},Kraków,30-001,124444444,340000000000009,75040445678\n" +
+            string.Concat(Enumerable.Range(0, 100).Select(n => $"Jan{n},,Kowalski{id},Warszawa,00-001,221111111,4111111111111111,80010112345\n"))));
 
         Assert.Contains($"Jan Kowalski{id}", printed);
         Assert.Contains($"Ewa Nowak{id}", printed);
         Assert.Contains($"Piotr Zielinski{id}", printed);
         Assert.DoesNotContain($"Wojcik{id}", printed);
+        Assert.Contains($"Jan99 Kowalski{id}", printed);
+    }
+
+    [Fact]
+    public void TableStorageExampleFailsWhenABatchIsRefused()
+    {
+        var failure = Assert.ThrowsAny<Exception>(() => RunMain("TableStorageEample", directory => File.WriteAllText(Path.Combine(directory, "names.csv"),
+            $"Jan,,Kowalski{id},Warszawa/Wola,01-001,221111111,4111111111111111,80010112345\n")));
+        Assert.Contains("StorageException", failure.Message);
     }
 }

@@ -49,18 +49,21 @@ namespace TableStorageExample
             {
                 //do nothing
             }
+            Task.WhenAll(listOfTasks).GetAwaiter().GetResult();
         }
         private static void UploadToCloudTableBatch()
         {
             foreach (var city in groupedByCity)
+            for (var start = 0; start < city.Count(); start += 100)
             {
                 var batchOperation = new TableBatchOperation();
-                foreach (var p in city)
+                foreach (var p in city.Skip(start).Take(100))
                 {
                     batchOperation.Add(TableOperation.Insert(p));
                 }
                 listOfTasks.Add(table.ExecuteBatchAsync(batchOperation).ContinueWith(result =>
                 {
+                    result.GetAwaiter().GetResult();
                     Console.WriteLine("Partition Key {0} completed", city.Key);
                 }));
             }
