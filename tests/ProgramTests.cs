@@ -62,6 +62,23 @@ public class ProgramTests
     }
 
     [Fact]
+    public void ReverseIndexingFailsWhenAHashCannotBeWritten()
+    {
+        var database = ConnectionMultiplexer.Connect(StorageConst.RedisConnectionStringLocalhost).GetDatabase();
+        database.StringSet("Ł", "not a hash");
+        try
+        {
+            var failure = Assert.ThrowsAny<Exception>(() => RunMain("ReverseIndexing", directory => File.WriteAllText(Path.Combine(directory, "Database.json"),
+                "[{\"Key\":\"Łucja " + id + "\",\"Value\":\"lucja@" + id + "\"}]")));
+            Assert.Contains("WRONGTYPE", failure.Message);
+        }
+        finally
+        {
+            database.KeyDelete("Ł");
+        }
+    }
+
+    [Fact]
     public void TableExampleInsertsOneEntityPerSalePartitionedByEmail()
     {
         var sales =

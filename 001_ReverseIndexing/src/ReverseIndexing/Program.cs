@@ -44,6 +44,7 @@ namespace ReverseIndexing
             {
                 Console.WriteLine("Czekam na koniec zadań");
             }
+            Task.WhenAll(listOfTasks).GetAwaiter().GetResult();
         }
 
         private static void UploadToRedis(IEnumerable<IGrouping<char, PersonRedis>> list, IDatabase database)
@@ -51,7 +52,7 @@ namespace ReverseIndexing
             foreach (var items in list)
             {
                 foreach (var values in items)                
-                    listOfTasks.Add(database.HashSetAsync(items.Key.ToString(), values.Key, values.Value).ContinueWith(result => Console.WriteLine(values.Value)));
+                    listOfTasks.Add(database.HashSetAsync(items.Key.ToString(), values.Key, values.Value).ContinueWith(result => { result.GetAwaiter().GetResult(); Console.WriteLine(values.Value); }));
             }
         }
 
