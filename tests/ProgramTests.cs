@@ -85,7 +85,8 @@ public class ProgramTests
             "CREATE TABLE DimCustomer (CustomerKey INTEGER, FirstName TEXT, LastName TEXT, BirthDate TEXT, EmailAddress TEXT);" +
             "CREATE TABLE FactInternetSales (CustomerKey INTEGER, OrderQuantity INTEGER, UnitPrice REAL, SalesAmount REAL);" +
             $"INSERT INTO DimCustomer VALUES (1, 'Jon', 'Yang', '1966-04-08', 'jon@{id}'), (2, 'Eugene', 'Huang', '1965-05-14', 'eugene@{id}'), (3, 'Ruben', 'Torres', '1965-08-12', 'ruben@{id}');" +
-            "INSERT INTO FactInternetSales VALUES (1, 1, 3399.5, 3399.5), (1, 3, 10.25, 30.75), (2, 2, 34.5, 69);";
+            "INSERT INTO FactInternetSales VALUES (1, 1, 3399.5, 3399.5), (1, 3, 10.25, 30.75), (2, 2, 34.5, 69);" +
+            "WITH RECURSIVE sale(n) AS (SELECT 1 UNION ALL SELECT n + 1 FROM sale WHERE n < 100) INSERT INTO FactInternetSales SELECT 2, n, 1, n FROM sale;";
         RunMain("TableExample", directory =>
         {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(directory, "AdventureWorksDW2008R2_TP.db")))
@@ -105,7 +106,7 @@ public class ProgramTests
         Assert.Equal(new[] { 3399.5, 30.75 }, jon.Select(sale => sale.Properties["SalesAmmount"].DoubleValue.Value));
         Assert.All(jon, sale => Assert.Equal("Jon Yang", sale.Properties["FirstName"].StringValue + " " + sale.Properties["LastName"].StringValue));
         Assert.Equal("1966-04-08", jon[0].Properties["BirthDate"].StringValue);
-        Assert.Single(partition("eugene@" + id));
+        Assert.Equal(101, partition("eugene@" + id).Length);
         Assert.Empty(partition("ruben@" + id));
     }
 

@@ -28,8 +28,9 @@ namespace TableExample
             
                 var allPartition = bachInsert.GroupBy(partition => partition.PartitionKey);
             foreach (var partion in allPartition)
+            for (var start = 0; start < partion.Count(); start += 100)
             {
-                foreach (var items in partion)
+                foreach (var items in partion.Skip(start).Take(100))
                 {
                     TableOperation insert = TableOperation.Insert(items);
                     batchOperation.Add(insert);
