@@ -106,16 +106,14 @@ namespace TableStorageExample
         static List<Person> GetByCity(string city)
         {
             TableQuery<Person> query = new TableQuery<Person>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, city));
-            IEnumerable<Person> heights = table.ExecuteQuery(query);
-            return heights.ToList();
+            return table.ExecuteQuery(query).ToList();
         }
 
         static List<PersonMin> GetSubQuery()
         {
             TableQuery<DynamicTableEntity> query = new TableQuery<DynamicTableEntity>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, "Bielsko-Biała")).Select(new string[] { "FirstName", "LastName" });
             EntityResolver<PersonMin> resolver = (pk, rk, ts, props, etag) => new PersonMin { City = pk, FirstName = props["FirstName"].StringValue, LastName = props["LastName"].StringValue };
-            IEnumerable<PersonMin> heights = table.ExecuteQuery(query, resolver);
-            return heights.ToList();
+            return table.ExecuteQuery(query, resolver).ToList();
         }
 
         static void GetInPages()
