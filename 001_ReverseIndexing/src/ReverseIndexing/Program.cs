@@ -31,9 +31,9 @@ namespace ReverseIndexing
             WaitForTasks();
 
             for (var i = 'A'; i < 'Z'; i++)
-                database.SetAdd("Hashes", i.ToString());
+                database.SetAdd(StorageConst.RedisSet, i.ToString());
 
-            var x = database.SetMembers("Hashes").OrderBy(prop => prop.ToString()[0]).First();
+            var firstHash = database.SetMembers(StorageConst.RedisSet).OrderBy(prop => prop.ToString()[0]).First();
 
             Console.ReadKey();
         }
@@ -76,13 +76,13 @@ namespace ReverseIndexing
                 
                 while(reader.Read())
                 {
-                    PersonRedis product = new PersonRedis()
+                    PersonRedis person = new PersonRedis()
                     {
                         Key = reader[1].ToString(),
                         Value = (string)reader[0]
                     };
 
-                    AddToList(product);
+                    AddToList(person);
                 }                
             }          
         }
