@@ -13,24 +13,24 @@ namespace TableExample
         static void Main(string[] args)
         {
             CloudTableClient tableClient = StorageConst.GetTableClient;
-            CloudTable table = tableClient.GetTableReference("firsttable");
+            CloudTable table = tableClient.GetTableReference(StorageConst.TableName);
             table.CreateIfNotExists();
             TableBatchOperation batchOperation=new TableBatchOperation();
-            List<Model> bachInsert = new List<Model>();
-            GetFromDb(ref bachInsert);
-            UploadToTableStorage(bachInsert,batchOperation,table);
+            List<Model> batchInsert = new List<Model>();
+            GetFromDb(ref batchInsert);
+            UploadToTableStorage(batchInsert,batchOperation,table);
            Console.ReadKey();
         }
 
-        private static void UploadToTableStorage(List<Model> bachInsert, TableBatchOperation batchOperation,CloudTable table)
+        private static void UploadToTableStorage(List<Model> batchInsert, TableBatchOperation batchOperation,CloudTable table)
         {
 
             
-                var allPartition = bachInsert.GroupBy(partition => partition.PartitionKey);
-            foreach (var partion in allPartition)
-            for (var start = 0; start < partion.Count(); start += 100)
+                var allPartition = batchInsert.GroupBy(model => model.PartitionKey);
+            foreach (var partition in allPartition)
+            for (var start = 0; start < partition.Count(); start += 100)
             {
-                foreach (var items in partion.Skip(start).Take(100))
+                foreach (var items in partition.Skip(start).Take(100))
                 {
                     TableOperation insert = TableOperation.Insert(items);
                     batchOperation.Add(insert);
@@ -41,7 +41,7 @@ namespace TableExample
             }
         }
 
-        private static void GetFromDb(ref List<Model> bachInsert)
+        private static void GetFromDb(ref List<Model> batchInsert)
         {
             using (
                 SqlConnection sqlConnection = new SqlConnection("Server=sqlhost.example;Database=AdventureWorksDW2008R2_TP;Integrated Security = SSPI")
@@ -64,7 +64,7 @@ namespace TableExample
                     addModel.OrderQuantity = int.Parse(reader[4].ToString());
                     addModel.SalesAmmount = double.Parse(reader[6].ToString());
                     addModel.UnitPrice = double.Parse(reader[5].ToString());
-                    bachInsert.Add(addModel);
+                    batchInsert.Add(addModel);
 
                 }
             }
